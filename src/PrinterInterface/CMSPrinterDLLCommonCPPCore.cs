@@ -139,7 +139,8 @@ namespace PrinterInterface
                 {
 
                     //if fail during load library then unload and set variable.
-                    if (_libraryLoaded)
+                    //a second load leaves the first one in place.
+                    if (_libraryLoaded && (cex.returnCode != CommonReturnCode.ALREADYLOADED))
                     {
                         // A load that got as far as a handle but failed to map exports is rolled
                         // back, so the object never stays loaded with null delegates.
