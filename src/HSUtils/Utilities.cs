@@ -41,12 +41,11 @@ namespace HSUtils
             return hModule;
         }
 
+        /// <summary>
+        /// Frees a module handle that loadLibrary returned.
+        /// </summary>
         public static CommonReturnCode freeLibrary(IntPtr hModule)
         {
-            if (hModule == IntPtr.Zero)
-            {
-                return CommonReturnCode.INVALIDARG;
-            }
             NativeLibrary.Free(hModule);
             return CommonReturnCode.OK;
         }
@@ -57,10 +56,6 @@ namespace HSUtils
         public static CommonReturnCode mapDLLFuncPtrToDelegate<T>(IntPtr hModule, string exportName, ref T funcDelegate) where T : Delegate
         {
             IntPtr funcPtr = IntPtr.Zero;
-            if ((hModule == IntPtr.Zero) || string.IsNullOrWhiteSpace(exportName))
-            {
-                return CommonReturnCode.INVALIDARG;
-            }
             if (!NativeLibrary.TryGetExport(hModule, exportName, out funcPtr))
             {
                 return CommonReturnCode.INVALIDFUNCTIONPTR;
