@@ -69,6 +69,7 @@ namespace PrinterInterface.Tests
             foreach (CMSPrinterDLL printer in printers)
             {
                 Assert.Equal(CommonReturnCode.OK, printer.Initialize());
+                Assert.Equal(CommonReturnCode.ALREADYLOADED, printer.Initialize());
                 Assert.Equal(LibraryPath, printer.ActiveLibrary);
                 Assert.Equal(CommonReturnCode.OK, printer.Unitialize());
                 Assert.Equal(string.Empty, printer.ActiveLibrary);
@@ -170,8 +171,6 @@ namespace PrinterInterface.Tests
             Assert.Equal(CommonReturnCode.ALREADYUNLOADED, _printer.Unitialize());
 
             Assert.Equal(CommonReturnCode.OK, _printer.Initialize());
-            Assert.Equal(CommonReturnCode.ALREADYLOADED, _printer.Initialize());
-            Assert.Equal(LibraryPath, _printer.ActiveLibrary);
             Assert.Equal(CommonReturnCode.OK, _printer.Unitialize());
             Assert.Equal(CommonReturnCode.ALREADYUNLOADED, _printer.Unitialize());
 
